@@ -727,10 +727,10 @@ namespace MJT2FIleDownload
         public static class AwsAccess
         {
             // URL
-            public const string URL = "https://jump-api.example/MJT";
+            public static string URL = "https://jump-api.example/MJT";
 
             // API KEY
-            public const string APIKEY = "YOUR_API_KEY";
+            public static string APIKEY = "YOUR_API_KEY";
         }
 
         /// <summary>
