@@ -129,6 +129,7 @@ namespace MJT2FIleDownload
                 // detail from exception_str.
                 System.Console.WriteLine(ex);
                 exception_str = ex.ToString();
+                (ex as WebException)?.Response?.Dispose();
             }
             // Null when anything before parsing failed. Otherwise this is a filled object whose
             // resultCode must still be compared with ResultCode.N_SUCCESS.
@@ -182,6 +183,7 @@ namespace MJT2FIleDownload
             {
                 System.Console.WriteLine(ex);
                 exception_str = ex.ToString();
+                (ex as WebException)?.Response?.Dispose();
             }
             return rcv;
         }
@@ -272,6 +274,7 @@ namespace MJT2FIleDownload
             {
                 System.Console.WriteLine(ex);
                 exception_str = ex.ToString();
+                (ex as WebException)?.Response?.Dispose();
             }
             return rcv;
         }
@@ -324,6 +327,7 @@ namespace MJT2FIleDownload
             {
                 System.Console.WriteLine(ex);
                 exception_str = ex.ToString();
+                (ex as WebException)?.Response?.Dispose();
             }
             return rcv;
         }
@@ -408,6 +412,7 @@ namespace MJT2FIleDownload
             {
                 System.Console.WriteLine(ex);
                 exception_str = ex.ToString();
+                (ex as WebException)?.Response?.Dispose();
                 // A file left partly written by a failed read stays on disk.
                 ret = false;
             }
@@ -463,6 +468,7 @@ namespace MJT2FIleDownload
             {
                 System.Console.WriteLine(ex);
                 exception_str = ex.ToString();
+                (ex as WebException)?.Response?.Dispose();
                 ret = false;
             }
             return ret;
@@ -564,6 +570,7 @@ namespace MJT2FIleDownload
             {
                 System.Console.WriteLine(ex);
                 exception_str = ex.ToString();
+                (ex as WebException)?.Response?.Dispose();
             }
             return rcv;
         }
@@ -615,6 +622,7 @@ namespace MJT2FIleDownload
             {
                 System.Console.WriteLine(ex);
                 exception_str = ex.ToString();
+                (ex as WebException)?.Response?.Dispose();
             }
             return rcv;
         }
@@ -717,6 +725,7 @@ namespace MJT2FIleDownload
             {
                 System.Console.WriteLine(ex);
                 exception_str = ex.ToString();
+                (ex as WebException)?.Response?.Dispose();
             }
             return rcv;
         }
