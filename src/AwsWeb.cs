@@ -86,7 +86,7 @@ namespace MJT2FIleDownload
                             rcv.adminId = (string)obj["adminId"];
 
                             RecvBodyAccountCertification_GuestList guest;
-                            JToken jsonString1 = (JToken)obj["GuestList"];
+                            JToken jsonString1 = obj["GuestList"];
                             // When GuestList is absent from the response, the preallocated empty
                             // list is returned unchanged.
                             if (jsonString1 != null)
@@ -101,7 +101,7 @@ namespace MJT2FIleDownload
                             }
 
                             RecvBodyAccountCertification_PlayerList player;
-                            JToken jsonString2 = (JToken)obj["PlayerList"];
+                            JToken jsonString2 = obj["PlayerList"];
                             // When PlayerList is absent from the response, the preallocated empty
                             // list is returned unchanged.
                             if (jsonString2 != null)
@@ -235,7 +235,7 @@ namespace MJT2FIleDownload
                             if (rcv.functionId.Equals("Get"))
                             {
                                 RecvBodyDataManagement_DataList data;
-                                JToken jsonString1 = (JToken)obj["DataList"];
+                                JToken jsonString1 = obj["DataList"];
                                 if (jsonString1 != null)
                                 {
                                     foreach (JToken order_obj in jsonString1)
@@ -362,12 +362,9 @@ namespace MJT2FIleDownload
             }
             try
             {
-                //ダウンロードするファイルのURL
-                string requri_str = url_str;
-
                 // WebRequestを作成
                 // Responseを取得
-                var httpResponse = (HttpWebResponse)((HttpWebRequest)WebRequest.Create(requri_str)).GetResponse();
+                var httpResponse = (HttpWebResponse)WebRequest.Create(url_str).GetResponse();
                 using (httpResponse)
                 {
                     http_statuscode = httpResponse.StatusCode;
@@ -375,7 +372,7 @@ namespace MJT2FIleDownload
                     {
 
                         // ファイル名
-                        var uri = new Uri(requri_str);
+                        var uri = new Uri(url_str);
                         string filename = "filedownload_save.zip";
                         if ((savefilestr == null) || (savefilestr.Equals("")))
                         {
@@ -389,11 +386,8 @@ namespace MJT2FIleDownload
                             filename = savefilestr;
                         }
 
-                        //保存するフォルダ
-                        string dirPath_str = savepath_str;
-
                         //保存先のパス
-                        using (var fs = new FileStream($@"{dirPath_str}{Path.DirectorySeparatorChar}{filename}", FileMode.Create, FileAccess.Write))
+                        using (var fs = new FileStream($@"{savepath_str}{Path.DirectorySeparatorChar}{filename}", FileMode.Create, FileAccess.Write))
                         {
                             int size;
                             var buffer = new byte[1024];
@@ -548,7 +542,7 @@ namespace MJT2FIleDownload
                             rcv.resultCode = (string)obj["resultCode"];
 
                             RecvBodyGetDataList_DataList data;
-                            JToken jsonString1 = (JToken)obj["DataList"];
+                            JToken jsonString1 = obj["DataList"];
                             if (jsonString1 != null)
                             {
                                 foreach (JToken order_obj in jsonString1)
