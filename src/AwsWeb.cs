@@ -86,35 +86,35 @@ namespace MJT2FIleDownload
                             rcv.adminId = (string)obj["adminId"];
 
                             RecvBodyAccountCertification_GuestList guest;
-                            JToken jsonString1 = obj["GuestList"];
+                            JToken guestList = obj["GuestList"];
                             // When GuestList is absent from the response, the preallocated empty
                             // list is returned unchanged.
-                            if (jsonString1 != null)
+                            if (guestList != null)
                             {
-                                foreach (JToken order_obj in jsonString1)
+                                foreach (JToken guest_obj in guestList)
                                 {
                                     guest = new RecvBodyAccountCertification_GuestList();
-                                    guest.accountId = (string)order_obj["accountId"];
-                                    guest.accountName = (string)order_obj["accountName"];
+                                    guest.accountId = (string)guest_obj["accountId"];
+                                    guest.accountName = (string)guest_obj["accountName"];
                                     rcv.GuestList.Add(guest);
                                 }
                             }
 
                             RecvBodyAccountCertification_PlayerList player;
-                            JToken jsonString2 = obj["PlayerList"];
+                            JToken playerList = obj["PlayerList"];
                             // When PlayerList is absent from the response, the preallocated empty
                             // list is returned unchanged.
-                            if (jsonString2 != null)
+                            if (playerList != null)
                             {
-                                foreach (JToken order_obj in jsonString2)
+                                foreach (JToken player_obj in playerList)
                                 {
                                     player = new RecvBodyAccountCertification_PlayerList();
-                                    player.playerId = (string)order_obj["playerId"];
-                                    player.playerName = (string)order_obj["playerName"];
-                                    player.sex = (string)order_obj["sex"];
-                                    player.sports = (string)order_obj["sports"];
-                                    player.position = (string)order_obj["position"];
-                                    player.level = (string)order_obj["level"];
+                                    player.playerId = (string)player_obj["playerId"];
+                                    player.playerName = (string)player_obj["playerName"];
+                                    player.sex = (string)player_obj["sex"];
+                                    player.sports = (string)player_obj["sports"];
+                                    player.position = (string)player_obj["position"];
+                                    player.level = (string)player_obj["level"];
                                     rcv.PlayerList.Add(player);
                                 }
                             }
@@ -235,33 +235,33 @@ namespace MJT2FIleDownload
                             if (rcv.functionId.Equals("Get"))
                             {
                                 RecvBodyDataManagement_DataList data;
-                                JToken jsonString1 = obj["DataList"];
-                                if (jsonString1 != null)
+                                JToken dataList = obj["DataList"];
+                                if (dataList != null)
                                 {
-                                    foreach (JToken order_obj in jsonString1)
+                                    foreach (JToken data_obj in dataList)
                                     {
                                         data = new RecvBodyDataManagement_DataList();
-                                        data.playerId = (string)order_obj["playerId"];
-                                        data.measureTime = (string)order_obj["measureTime"];
-                                        data.contactTime = (string)order_obj["contactTime"];
-                                        data.inTheAirTime = (string)order_obj["inTheAirTime"];
-                                        data.takeOffTime = (string)order_obj["takeOffTime"];
-                                        data.landingTime = (string)order_obj["landingTime"];
-                                        data.jumpHeight = (string)order_obj["jumpHeight"];
+                                        data.playerId = (string)data_obj["playerId"];
+                                        data.measureTime = (string)data_obj["measureTime"];
+                                        data.contactTime = (string)data_obj["contactTime"];
+                                        data.inTheAirTime = (string)data_obj["inTheAirTime"];
+                                        data.takeOffTime = (string)data_obj["takeOffTime"];
+                                        data.landingTime = (string)data_obj["landingTime"];
+                                        data.jumpHeight = (string)data_obj["jumpHeight"];
                                         // The JSON key uses a hyphen, matching the JsonProperty
                                         // name on the DTO field.
-                                        data.power_W = (string)order_obj["power-W"];
-                                        data.power_WKG = (string)order_obj["power-WKG"];
-                                        data.jumpIndex = (string)order_obj["jumpIndex"];
-                                        data.calculatTime = (string)order_obj["calculatTime"];
-                                        data.stepsPerSecRight = (string)order_obj["stepsPerSecRight"];
-                                        data.stepsPerSecLeft = (string)order_obj["stepsPerSecLeft"];
-                                        data.stepsPerSecBoth = (string)order_obj["stepsPerSecBoth"];
-                                        data.declinesRight = (string)order_obj["declinesRight"];
-                                        data.declinesLeft = (string)order_obj["declinesLeft"];
-                                        data.declinesBoth = (string)order_obj["declinesBoth"];
-                                        data.IrregularityRight = (string)order_obj["IrregularityRight"];
-                                        data.IrregularityLeft = (string)order_obj["IrregularityLeft"];
+                                        data.power_W = (string)data_obj["power-W"];
+                                        data.power_WKG = (string)data_obj["power-WKG"];
+                                        data.jumpIndex = (string)data_obj["jumpIndex"];
+                                        data.calculatTime = (string)data_obj["calculatTime"];
+                                        data.stepsPerSecRight = (string)data_obj["stepsPerSecRight"];
+                                        data.stepsPerSecLeft = (string)data_obj["stepsPerSecLeft"];
+                                        data.stepsPerSecBoth = (string)data_obj["stepsPerSecBoth"];
+                                        data.declinesRight = (string)data_obj["declinesRight"];
+                                        data.declinesLeft = (string)data_obj["declinesLeft"];
+                                        data.declinesBoth = (string)data_obj["declinesBoth"];
+                                        data.IrregularityRight = (string)data_obj["IrregularityRight"];
+                                        data.IrregularityLeft = (string)data_obj["IrregularityLeft"];
                                         rcv.DataList.Add(data);
                                     }
                                 }
@@ -484,13 +484,13 @@ namespace MJT2FIleDownload
                 {
                     foreach (MjtFileInfo addFile in filelist)
                     {
-                        var entryJson = archive.CreateEntry(addFile.playerId + "_" + addFile.measureTime + ".mjt"); // ファイル名
-                        using (var jsonEntryStream = entryJson.Open())
+                        var entry = archive.CreateEntry(addFile.playerId + "_" + addFile.measureTime + ".mjt"); // ファイル名
+                        using (var entryStream = entry.Open())
                         {
                             // Each source file is read fully into memory before it is written to
                             // its entry.
                             byte[] srcbs = System.IO.File.ReadAllBytes(addFile.fileName);
-                            jsonEntryStream.Write(srcbs, 0, srcbs.Length);
+                            entryStream.Write(srcbs, 0, srcbs.Length);
                         }
                     }
                 }
@@ -542,17 +542,17 @@ namespace MJT2FIleDownload
                             rcv.resultCode = (string)obj["resultCode"];
 
                             RecvBodyGetDataList_DataList data;
-                            JToken jsonString1 = obj["DataList"];
-                            if (jsonString1 != null)
+                            JToken dataList = obj["DataList"];
+                            if (dataList != null)
                             {
-                                foreach (JToken order_obj in jsonString1)
+                                foreach (JToken data_obj in dataList)
                                 {
                                     data = new RecvBodyGetDataList_DataList();
-                                    data.playerId = (string)order_obj["playerId"];
-                                    data.measureTime = (string)order_obj["measureTime"];
-                                    data.jumpType = (string)order_obj["jumpType"];
-                                    data.age = (string)order_obj["age"];
-                                    data.playerName = (string)order_obj["playerName"];
+                                    data.playerId = (string)data_obj["playerId"];
+                                    data.measureTime = (string)data_obj["measureTime"];
+                                    data.jumpType = (string)data_obj["jumpType"];
+                                    data.age = (string)data_obj["age"];
+                                    data.playerName = (string)data_obj["playerName"];
                                     rcv.DataList.Add(data);
                                 }
                             }
