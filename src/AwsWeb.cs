@@ -708,7 +708,7 @@ namespace MJT2FIleDownload
                             rcv = new RecvBodySaveData();
                             rcv.functionId = (string)obj["functionId"];
                             rcv.resultCode = (string)obj["resultCode"];
-                            // Presumably a URL for uploading the zipped measurement files, via
+                            // The URL that the zipped measurement files are uploaded to with
                             // UrlFileUpload.
                             rcv.url = (string)obj["url"];
                         }
